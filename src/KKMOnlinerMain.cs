@@ -67,7 +67,7 @@ namespace LorreTra
 
         private void checkForUpdates()
         {
-            AutoUpdater.Start("https://www.fiscal-gateway.example/updates/update-2x.xml");
+            AutoUpdater.Start(Settings.Default.UpdateUrl);
         }
 
         private void KKMOnlinerMain_Load(object sender, EventArgs e)
@@ -245,7 +245,7 @@ namespace LorreTra
         private void connectToServer()
         {
             // The server certificate must be trusted and must match the host name.
-            ServerConnection = new WebSocket4Net.WebSocket("wss://www.fiscal-gateway.example:3123");
+            ServerConnection = new WebSocket4Net.WebSocket(Settings.Default.ServerUrl);
             ServerConnection.Security.AllowNameMismatchCertificate = false;
             ServerConnection.Security.AllowUnstrustedCertificate = false;
 
