@@ -309,11 +309,11 @@ namespace LorreTra
                         // device. The licence line is hidden only when the short date format
                         // renders the default date as 01.01.0001.
                         if (loginResult.LoggedIn && !item.IsConnectedToKIO)
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Касса " + item.ModelName + " подключена к \"Касса в Онлайне\"\r\nЛицензия до: " + loginResult.LicExpiresAt.ToShortDateString(), ToolTipIcon.None);
+                            ShowBalloon(3000, "Касса в Онлайне", "Касса " + item.ModelName + " подключена к \"Касса в Онлайне\"\r\nЛицензия до: " + loginResult.LicExpiresAt.ToShortDateString(), ToolTipIcon.None);
                         else
                             if (!loginResult.LoggedIn)
                             if (item.StatusUpdated == new DateTime())
-                                notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Касса " + item.ModelName + " не подключена к \"Касса в Онлайне\"" + (loginResult.LicExpiresAt.ToShortDateString() == "01.01.0001" ? "" : "\r\nЛицензия до: " + loginResult.LicExpiresAt.ToShortDateString() + " (истекла)"), ToolTipIcon.Warning);
+                                ShowBalloon(3000, "Касса в Онлайне", "Касса " + item.ModelName + " не подключена к \"Касса в Онлайне\"" + (loginResult.LicExpiresAt.ToShortDateString() == "01.01.0001" ? "" : "\r\nЛицензия до: " + loginResult.LicExpiresAt.ToShortDateString() + " (истекла)"), ToolTipIcon.Warning);
 
                         // These are set after the balloons, because the balloons compare against
                         // the previous values.
@@ -330,7 +330,7 @@ namespace LorreTra
                     }
                     break;
                 case "receipt":
-                    notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Идет печать чека", ToolTipIcon.None);
+                    ShowBalloon(3000, "Касса в Онлайне", "Идет печать чека", ToolTipIcon.None);
                     // Printing runs on a pool thread so the message handler returns at once, since
                     // retries alone can hold a print for 25 seconds.
                     ThreadPool.QueueUserWorkItem(_ =>
@@ -356,9 +356,9 @@ namespace LorreTra
                         }
 
                         if (Result.Success)
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Чек успешно напечатан", ToolTipIcon.None);
+                            ShowBalloon(3000, "Касса в Онлайне", "Чек успешно напечатан", ToolTipIcon.None);
                         else
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "При печати чека возникли проблемы: " + Result.ErrorAction + ", " + Result.KKMErrorMessage + "", ToolTipIcon.Warning);
+                            ShowBalloon(3000, "Касса в Онлайне", "При печати чека возникли проблемы: " + Result.ErrorAction + ", " + Result.KKMErrorMessage + "", ToolTipIcon.Warning);
 
                         // The request Id is copied back so the server can match this printStatus
                         // to the request it sent.
@@ -371,7 +371,7 @@ namespace LorreTra
                     }, null);
                     break;
                 case "x-report":
-                    notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Идет печать X отчета", ToolTipIcon.None);
+                    ShowBalloon(3000, "Касса в Онлайне", "Идет печать X отчета", ToolTipIcon.None);
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
                         ServerConnectionReportResult receiptReport = JsonConvert.DeserializeObject<ServerConnectionReportResult>(inMessage.Data.ToString());
@@ -379,9 +379,9 @@ namespace LorreTra
                         PrintReceiptResult Result = printXReport(receiptReport.Receipt);
 
                         if (Result.Success)
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "X отчет успешно напечатан", ToolTipIcon.None);
+                            ShowBalloon(3000, "Касса в Онлайне", "X отчет успешно напечатан", ToolTipIcon.None);
                         else
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "При печати X отчета возникли проблемы", ToolTipIcon.Warning);
+                            ShowBalloon(3000, "Касса в Онлайне", "При печати X отчета возникли проблемы", ToolTipIcon.Warning);
 
                         Result.Id = receiptReport.Receipt.Id;
 
@@ -392,7 +392,7 @@ namespace LorreTra
                     }, null);
                     break;
                 case "z-report":
-                    notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Идет печать Z отчета", ToolTipIcon.None);
+                    ShowBalloon(3000, "Касса в Онлайне", "Идет печать Z отчета", ToolTipIcon.None);
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
                         ServerConnectionReportResult receiptReport = JsonConvert.DeserializeObject<ServerConnectionReportResult>(inMessage.Data.ToString());
@@ -400,9 +400,9 @@ namespace LorreTra
                         PrintReceiptResult Result = printZReport(receiptReport.Receipt);
 
                         if (Result.Success)
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Z отчет успешно напечатан", ToolTipIcon.None);
+                            ShowBalloon(3000, "Касса в Онлайне", "Z отчет успешно напечатан", ToolTipIcon.None);
                         else
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "При печати Z отчета возникли проблемы", ToolTipIcon.Warning);
+                            ShowBalloon(3000, "Касса в Онлайне", "При печати Z отчета возникли проблемы", ToolTipIcon.Warning);
 
                         Result.Id = receiptReport.Receipt.Id;
 
@@ -413,7 +413,7 @@ namespace LorreTra
                     }, null);
                     break;
                 case "status":
-                    notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Идет печать отчета о состоянии кассы", ToolTipIcon.None);
+                    ShowBalloon(3000, "Касса в Онлайне", "Идет печать отчета о состоянии кассы", ToolTipIcon.None);
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
                         ServerConnectionReportResult receiptReport = JsonConvert.DeserializeObject<ServerConnectionReportResult>(inMessage.Data.ToString());
@@ -421,9 +421,9 @@ namespace LorreTra
                         PrintReceiptResult Result = printKKMStatusReport(receiptReport.Receipt);
 
                         if (Result.Success)
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Отчет о состоянии касссы успешно напечатан", ToolTipIcon.None);
+                            ShowBalloon(3000, "Касса в Онлайне", "Отчет о состоянии касссы успешно напечатан", ToolTipIcon.None);
                         else
-                            notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "При печати отчета о состоянии кассы возникли проблемы", ToolTipIcon.Warning);
+                            ShowBalloon(3000, "Касса в Онлайне", "При печати отчета о состоянии кассы возникли проблемы", ToolTipIcon.Warning);
 
                         Result.Id = receiptReport.Receipt.Id;
 
@@ -434,6 +434,13 @@ namespace LorreTra
                     break;
             }
         }
+
+        /// <summary>
+        /// Shows a balloon asked for by a socket or pool thread on the UI thread: under Mono a balloon is a
+        /// window, and windows made off the UI thread corrupt its drawing and hang the program.
+        /// </summary>
+        void ShowBalloon(int timeout, string title, string text, ToolTipIcon icon) =>
+            this.BeginInvoke((MethodInvoker)(() => notifyIcon.ShowBalloonTip(timeout, title, text, icon)));
 
         void ServerConnection_Closed(object sender, EventArgs e)
         {
@@ -446,7 +453,7 @@ namespace LorreTra
             if (this.lastErrorDate == DateTime.MinValue || (DateTime.Now - this.lastErrorDate).TotalMinutes > 60 * 6)
             {
                 this.lastErrorDate = DateTime.Now;
-                MessageBox.Show("Ошибка подключения к серверу Касса в Онлайне: " + e.Exception.Message, "Касса в Онлайне");
+                this.BeginInvoke((MethodInvoker)(() => MessageBox.Show("Ошибка подключения к серверу Касса в Онлайне: " + e.Exception.Message, "Касса в Онлайне")));
             }
 
         }
