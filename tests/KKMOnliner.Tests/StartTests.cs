@@ -1,0 +1,44 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace LorreTra.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartListsEachSavedRegisterAndLogsItIn()
+        {
+            using (ProgramHost app = new ProgramHost("START"))
+            {
+                Assert.Equal(new[] { "ККТ-заглушка, №KKT-START (Касса START)" }, app.Listed);
+                ProgramHost.Service.Wait(line => line.StartsWith("{\"Action\":\"login\"") && line.Contains(app.Key("KKT-START")));
+            }
+        }
+
+        [Fact]
+        public void StartWithNoSavedRegisterListsNoneAndWaitsToRetry()
+        {
+            using (ProgramHost app = new ProgramHost())
+            {
+                Assert.Empty(app.Listed);
+                Assert.True(app.Balloon("Подключенные кассы не найдены"));
+                Assert.True(app.Ui(() => app.Field<Timer>("NoKKMFoundTimer").Enabled));
+            }
+        }
+
+        [Fact]
+        public void ClosingTheWindowHidesItAndExitEndsTheProgram()
+        {
+            using (ProgramHost app = new ProgramHost())
+            {
+                // Without a window manager the minimized state doesn't show, so this checks that it stays open.
+                app.Ui(() => app.Form.Close());
+                Assert.False(app.Ui(() => app.Form.IsDisposed));
+                Assert.False(app.Ended);
+
+                app.Click("toolStripMenuItem1");
+                ProgramHost.Until(() => app.Ended, "Выход did not close the program");
+            }
+        }
+    }
+}
