@@ -88,7 +88,8 @@ namespace LorreTra
             CheckForUpdatesTimer.Tick += new EventHandler(CheckForUpdatesTimer_Tick);
             CheckForUpdatesTimer.Start();
 
-            this.WindowState = FormWindowState.Minimized;
+            // Minimized just after Load: under Mono, minimizing inside Load raises Load a second time.
+            this.BeginInvoke((MethodInvoker)(() => this.WindowState = FormWindowState.Minimized));
         }
 
         private void CheckForUpdatesTimer_Tick(object sender, EventArgs e)
