@@ -12,6 +12,8 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
+using AutoUpdaterDotNET;
 using LorreTra.Properties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -184,16 +186,20 @@ namespace LorreTra.Tests
 
         public bool Ended => Form.IsDisposed;
 
+        /// <summary>
+        /// Closes the program as "Выход" does. The UI thread goes on for the next test, so the form's timers
+        /// are stopped and its handler leaves the updater's static event, as the end of the process would.
+        /// </summary>
         public void Dispose()
         {
-            if (!Ended)
+            Ui(() =>
             {
-                Ui(() =>
-                {
-                    typeof(KKMOnlinerMain).GetField("isExit", Private).SetValue(Form, true);
-                    Form.Close();
-                });
-            }
+                typeof(KKMOnlinerMain).GetField("isExit", Private).SetValue(Form, true);
+                Form.Close();
+                foreach (FieldInfo timer in typeof(KKMOnlinerMain).GetFields(Private).Where(f => f.FieldType == typeof(Timer)))
+                    (timer.GetValue(Form) as Timer)?.Stop();
+            });
+            AutoUpdater.CheckForUpdateEvent -= (CheckForUpdateEventHandler)Delegate.CreateDelegate(typeof(CheckForUpdateEventHandler), Form, "AutoUpdater_CheckForUpdateEvent");
         }
     }
 
