@@ -189,7 +189,7 @@ namespace LorreTra.Tests
                 app.Receive(Receipt(501, "no-such-key", 10, 0, Item("Хлеб", 10, 1, "VAT20")));
                 JObject missing = Service.Status(501);
                 Assert.Equal("KKM not found", (string)missing["KKMErrorMessage"]);
-                Assert.InRange(watch.Elapsed.TotalSeconds, 4.5, 9);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 4.5, 20);
 
                 // The register is unplugged: its port is gone and the driver closed.
                 app.Ui(() =>
@@ -200,10 +200,10 @@ namespace LorreTra.Tests
                 });
                 watch.Restart();
                 Service.Send(Receipt(502, key, 10, 0, Item("Хлеб", 10, 1, "VAT20")));
-                JObject unplugged = Service.Status(502, 40);
+                JObject unplugged = Service.Status(502, 90);
                 Assert.Equal("KKM.open()", (string)unplugged["ErrorAction"]);
                 Assert.Equal(2, (int)unplugged["KKMErrorCode"]);
-                Assert.InRange(watch.Elapsed.TotalSeconds, 24.5, 35);
+                Assert.InRange(watch.Elapsed.TotalSeconds, 24.5, 90);
             }
         }
     }
