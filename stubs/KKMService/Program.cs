@@ -2,7 +2,8 @@
 // the first argument, 3123 by default), takes the program's WebSocket connections, prints each message it
 // receives as one line, answers every login with a refusing loginResult (the service's licence check, which
 // here always refuses), and sends each line typed on its standard input to the connection that last logged
-// in with that line's connection_key; the end of its input ends it. Plain GET requests are served from its folder (the update XML and file).
+// in with that line's connection_key; the end of its input ends it. Plain GET requests are served from its
+// folder (the update XML and file).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
