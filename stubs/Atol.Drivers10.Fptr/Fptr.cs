@@ -140,7 +140,7 @@ namespace Atol.Drivers10.Fptr
                     output[65604] = "1.0." + Number(65609);
                     return 0;
                 case 14:
-                    output[65592] = r.ShiftOpened == null ? 0u : DateTime.Now - r.ShiftOpened.Value > TimeSpan.FromHours(24) ? 2u : 1u;
+                    output[65592] = ShiftState(r);
                     return 0;
                 case 15:
                     output[65545] = r.ReceiptType;
@@ -192,7 +192,7 @@ namespace Atol.Drivers10.Fptr
                 return 4;
             if (!ReceiptTypes.ContainsKey((uint)Number(65545)))
                 return 6;
-            if (r.ShiftOpened != null && DateTime.Now - r.ShiftOpened.Value > TimeSpan.FromHours(24))
+            if (ShiftState(r) == 2u)
                 return 7;
             if (r.ShiftOpened == null)
                 OpenShift(r);
@@ -278,6 +278,10 @@ namespace Atol.Drivers10.Fptr
             }
             return 3;
         });
+
+        /// <summary>0 closed, 1 open, 2 expired: open for over 24 hours.</summary>
+        static uint ShiftState(Register r) =>
+            r.ShiftOpened == null ? 0u : DateTime.Now - r.ShiftOpened.Value > TimeSpan.FromHours(24) ? 2u : 1u;
 
         int OpenShift(Register r)
         {
