@@ -68,6 +68,8 @@ namespace LorreTra.Tests
         {
             Settings.Default["ServerUrl"] = Service.Url;
             Settings.Default["UpdateUrl"] = new Uri(Path.Combine(Path.GetTempPath(), "no-such-update.xml")).AbsoluteUri;
+            // As after the first start: its Upgrade reloads the settings, which would drop the addresses set here.
+            Settings.Default.UpdateSettings = false;
             Save(ports);
             ManualResetEventSlim shown = new ManualResetEventSlim();
             loop.Invoke((Action)(() =>

@@ -23,12 +23,13 @@ namespace LorreTra.Tests
 
                 ProgramHost.Until(() => app.Rows(dialog).Length == 1, "the register was not listed");
                 Assert.Equal(new[] { "Новая касса", "ККТ-заглушка", "KKT-ADD1" }, app.Rows(dialog)[0]);
-                Settings.Default.Reload();
-                Assert.NotEqual("", Settings.Default.KKMSettings);
                 ProgramHost.Until(() => app.Listed.Length == 1, "the program did not reconnect");
                 Assert.Equal("ККТ-заглушка, №KKT-ADD1 (Новая касса)", app.Listed[0]);
                 app.Answer(dialog, DialogResult.Cancel);
             }
+            // Reloaded once the program has ended, since a reload also drops the test's service address.
+            Settings.Default.Reload();
+            Assert.NotEqual("", Settings.Default.KKMSettings);
         }
 
         [Fact]
