@@ -63,6 +63,10 @@ namespace LorreTra
         public KKMOnlinerMain()
         {
             InitializeComponent();
+            // Mono's NotifyIcon and ContextMenuStrip ignore the container they are made with, so the form's
+            // Dispose missed them, and their finalizers hung or crashed the end of the process.
+            components.Add(notifyIcon);
+            components.Add(contextMenuStrip1);
         }
 
         private void checkForUpdates()

@@ -36,8 +36,13 @@ namespace LorreTra.Tests
                 Assert.False(app.Ui(() => app.Form.IsDisposed));
                 Assert.False(app.Ended);
 
+                // The tray icon and its menu must go with the form: left to their finalizers, they hang Mono's exit.
+                bool iconDisposed = false;
+                app.Ui(() => app.Field<NotifyIcon>("notifyIcon").Disposed += (s, e) => iconDisposed = true);
                 app.Click("toolStripMenuItem1");
                 ProgramHost.Until(() => app.Ended, "Выход did not close the program");
+                Assert.True(iconDisposed, "the tray icon was not disposed");
+                Assert.True(app.Ui(() => app.Field<ContextMenuStrip>("contextMenuStrip1").IsDisposed), "the tray menu was not disposed");
             }
         }
     }
