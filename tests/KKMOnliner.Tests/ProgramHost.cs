@@ -111,6 +111,14 @@ namespace LorreTra.Tests
         public string Key(string serial) =>
             string.Concat(new SHA1Managed().ComputeHash(Encoding.UTF8.GetBytes(serial + Field<string>("MagicString"))).Select(b => b.ToString("x2")));
 
+        /// <summary>Waits until the register has logged in to the service stand-in, and returns its key.</summary>
+        public string Connect(string serial)
+        {
+            string key = Key(serial);
+            Service.Wait(line => line.StartsWith("{\"Action\":\"login\"") && line.Contains(key));
+            return key;
+        }
+
         public Form WaitForm(Func<Form, bool> match)
         {
             Form found = null;

@@ -14,14 +14,6 @@ namespace LorreTra.Tests
     {
         static readonly ServiceHost Service = ProgramHost.Service;
 
-        /// <summary>Waits until the register has logged in to the service stand-in, and returns its key.</summary>
-        static string Connect(ProgramHost app, string serial)
-        {
-            string key = app.Key(serial);
-            Service.Wait(line => line.StartsWith("{\"Action\":\"login\"") && line.Contains(key));
-            return key;
-        }
-
         static object Receipt(int id, string key, double cash, double card, params object[] items) => new
         {
             Action = "receipt",
@@ -45,7 +37,7 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("LOG1"))
             {
-                string key = Connect(app, "KKT-LOG1");
+                string key = app.Connect("KKT-LOG1");
                 ProgramHost.Until(() => app.Text("KKMIsConnectedToKIO") == "Нет", "the refusal was not shown");
                 Assert.True(app.Balloon("Касса ККТ-заглушка не подключена к \"Касса в Онлайне\""));
 
@@ -63,7 +55,7 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("REC1", "REC2"))
             {
-                string key = Connect(app, "KKT-REC2");
+                string key = app.Connect("KKT-REC2");
                 Service.Send(Receipt(101, key, 100, 50, Item("Хлеб", 50, 2, "VAT20"), Item("Молоко", 50, 1, "VAT10")));
 
                 JObject status = Service.Status(101);
@@ -88,7 +80,7 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("SES1"))
             {
-                string key = Connect(app, "KKT-SES1");
+                string key = app.Connect("KKT-SES1");
                 Service.Send(Receipt(201, key, 50, 0, Item("Хлеб", 100, 1, "VAT20")));
                 JObject shortPaid = Service.Status(201);
                 Assert.False((bool)shortPaid["Success"]);
@@ -112,7 +104,7 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("REP1"))
             {
-                string key = Connect(app, "KKT-REP1");
+                string key = app.Connect("KKT-REP1");
                 Service.Send(Report("z-report", 301, key));
                 Assert.Equal("KKM.report()", (string)Service.Status(301)["ErrorAction"]);
 
@@ -137,7 +129,7 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("RUL1"))
             {
-                string key = Connect(app, "KKT-RUL1");
+                string key = app.Connect("KKT-RUL1");
                 string[] taxes = { "DEPARTMENT", "VAT18", "VAT10", "VAT118", "VAT110", "VAT0", "NO", "VAT20", "VAT120", "VAT99" };
                 string[] agents = { "BANK_PAYING_AGENT", "BANK_PAYING_SUBAGENT", "PAYING_AGENT", "PAYING_SUBAGENT", "ATTORNEY", "COMMISSION_AGENT", "ANOTHER", "", null, "AGENT" };
                 Service.Send(new
@@ -184,7 +176,7 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("TRY1"))
             {
-                string key = Connect(app, "KKT-TRY1");
+                string key = app.Connect("KKT-TRY1");
                 Stopwatch watch = Stopwatch.StartNew();
                 app.Receive(Receipt(501, "no-such-key", 10, 0, Item("Хлеб", 10, 1, "VAT20")));
                 JObject missing = Service.Status(501);

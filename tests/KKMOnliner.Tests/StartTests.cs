@@ -11,7 +11,7 @@ namespace LorreTra.Tests
             using (ProgramHost app = new ProgramHost("START"))
             {
                 Assert.Equal(new[] { "ККТ-заглушка, №KKT-START (Касса START)" }, app.Listed);
-                ProgramHost.Service.Wait(line => line.StartsWith("{\"Action\":\"login\"") && line.Contains(app.Key("KKT-START")));
+                app.Connect("KKT-START");
             }
         }
 
