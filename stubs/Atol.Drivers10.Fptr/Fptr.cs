@@ -209,7 +209,7 @@ namespace Atol.Drivers10.Fptr
         {
             if (r.ReceiptType == 0)
                 return 5;
-            double price = Number(65632), quantity = Number(65633), sum = Math.Round(price * quantity, 2);
+            double price = Amount(65632), quantity = Amount(65633), sum = Math.Round(price * quantity, 2);
             r.Total += sum;
             r.Lines.Add(Text(65631) + ": " + Money(price) + " x " + quantity.ToString(CultureInfo.InvariantCulture) + " = " + Money(sum)
                 + ", " + TaxNames[Number(65569)] + ", секция " + Number(65568) + ", предмет " + Number(1212) + ", способ " + Number(1214));
@@ -222,7 +222,7 @@ namespace Atol.Drivers10.Fptr
         {
             if (r.ReceiptType == 0)
                 return 5;
-            r.Payments.Add(new KeyValuePair<uint, double>((uint)Number(65564), Number(65565)));
+            r.Payments.Add(new KeyValuePair<uint, double>((uint)Number(65564), Amount(65565)));
             return 0;
         });
 
@@ -308,6 +308,7 @@ namespace Atol.Drivers10.Fptr
         }
 
         int Number(int paramId) => input.TryGetValue(paramId, out object value) ? Convert.ToInt32(value) : 0;
+        double Amount(int paramId) => input.TryGetValue(paramId, out object value) ? Convert.ToDouble(value) : 0;
         string Text(int paramId) => input.TryGetValue(paramId, out object value) ? value as string : null;
 
         static string Money(double value) => value.ToString("0.00", CultureInfo.InvariantCulture);

@@ -56,7 +56,7 @@ namespace LorreTra.Tests
             using (ProgramHost app = new ProgramHost("REC1", "REC2"))
             {
                 string key = app.Connect("KKT-REC2");
-                Service.Send(Receipt(101, key, 100, 50, Item("Хлеб", 50, 2, "VAT20"), Item("Молоко", 50, 1, "VAT10")));
+                Service.Send(Receipt(101, key, 50, 24.99, Item("Хлеб", 12.5, 2, "VAT20"), Item("Молоко", 49.99, 1, "VAT10")));
 
                 JObject status = Service.Status(101);
                 Assert.True((bool)status["Success"]);
@@ -67,9 +67,9 @@ namespace LorreTra.Tests
                 {
                     "ОТКРЫТИЕ СМЕНЫ №1, ФД №1, КАССИР Иванов",
                     "КАССОВЫЙ ЧЕК, ПРИХОД, ФД №2, КАССИР Иванов",
-                    "Хлеб: 50.00 x 2 = 100.00, НДС 20%, секция 0, предмет 1, способ 4",
-                    "Молоко: 50.00 x 1 = 50.00, НДС 10%, секция 0, предмет 1, способ 4",
-                    "ИТОГ 150.00", "НАЛИЧНЫМИ 100.00", "ЭЛЕКТРОННЫМИ 50.00", "СДАЧА 0.00"
+                    "Хлеб: 12.50 x 2 = 25.00, НДС 20%, секция 0, предмет 1, способ 4",
+                    "Молоко: 49.99 x 1 = 49.99, НДС 10%, секция 0, предмет 1, способ 4",
+                    "ИТОГ 74.99", "НАЛИЧНЫМИ 50.00", "ЭЛЕКТРОННЫМИ 24.99", "СДАЧА 0.00"
                 }, ProgramHost.Printed("KKT-REC2"));
                 Assert.Empty(ProgramHost.Printed("KKT-REC1"));
             }
