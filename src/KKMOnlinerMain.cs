@@ -76,6 +76,8 @@ namespace LorreTra
 
         private void KKMOnlinerMain_Load(object sender, EventArgs e)
         {
+            // Mono raises Load again whenever it makes the form's handle anew; its work runs once a start.
+            this.Load -= KKMOnlinerMain_Load;
             KKMSettingsList = LoadKKMSettings();
 
             FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -92,7 +94,7 @@ namespace LorreTra
             CheckForUpdatesTimer.Tick += new EventHandler(CheckForUpdatesTimer_Tick);
             CheckForUpdatesTimer.Start();
 
-            // Minimized just after Load: under Mono, minimizing inside Load raises Load a second time.
+            // Minimized just after Load: under a window manager, a minimize inside Load is undone when the window is mapped.
             this.BeginInvoke((MethodInvoker)(() => this.WindowState = FormWindowState.Minimized));
         }
 

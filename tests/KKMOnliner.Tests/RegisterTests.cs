@@ -79,8 +79,13 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("WIN1", "WIN2"))
             {
+                // Hidden from the taskbar as once minimized, which shows only under a window manager. Under Mono each
+                // change of ShowInTaskbar makes the handle anew and raises Load again; its work is done once a start.
+                Timer updates = app.Ui(() => app.Field<Timer>("CheckForUpdatesTimer"));
+                app.Ui(() => app.Form.ShowInTaskbar = false);
                 app.Click("toolStripMenuItem2");
                 ProgramHost.Until(() => app.Ui(() => app.Form.ShowInTaskbar), "the window was not shown");
+                Assert.Same(updates, app.Ui(() => app.Field<Timer>("CheckForUpdatesTimer")));
                 Assert.Equal("ККТ-заглушка", app.Text("KKMModel"));
                 Assert.Equal("KKT-WIN1", app.Text("KKMSerialNumber"));
                 Assert.Equal(app.Key("KKT-WIN1"), app.Text("KKMConnectKey"));
