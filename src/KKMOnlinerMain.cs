@@ -60,9 +60,14 @@ namespace LorreTra
         // Идет обновление списка касс
         private bool updatingKKMList = false;
 
+        // The UI thread's context, through which socket and pool threads reach it: under Mono the form's own
+        // handle is made anew on minimize and restore, and BeginInvoke on the form throws while it has none.
+        private SynchronizationContext uiContext;
+
         public KKMOnlinerMain()
         {
             InitializeComponent();
+            uiContext = SynchronizationContext.Current;
             // Mono's NotifyIcon and ContextMenuStrip ignore the container they are made with, so the form's
             // Dispose missed them, and their finalizers hung or crashed the end of the process.
             components.Add(notifyIcon);
@@ -328,12 +333,12 @@ namespace LorreTra
                         item.StatusUpdated = DateTime.Now;
 
                         // This handler does not run on the UI thread, so the label is updated
-                        // through Invoke. Only the device currently shown on the form changes it.
-                        this.Invoke((MethodInvoker)delegate
+                        // through the UI thread's context. Only the device currently shown on the form changes it.
+                        uiContext.Send(delegate
                         {
                             if (loginResult.Key == KKMConnectKey.Text)
                                 KKMIsConnectedToKIO.Text = item.IsConnectedToKIO ? "Да" : "Нет";
-                        });
+                        }, null);
                     }
                     break;
                 case "receipt":
@@ -447,7 +452,7 @@ namespace LorreTra
         /// window, and windows made off the UI thread corrupt its drawing and hang the program.
         /// </summary>
         void ShowBalloon(int timeout, string title, string text, ToolTipIcon icon) =>
-            this.BeginInvoke((MethodInvoker)(() => notifyIcon.ShowBalloonTip(timeout, title, text, icon)));
+            uiContext.Post(_ => notifyIcon.ShowBalloonTip(timeout, title, text, icon), null);
 
         void ServerConnection_Closed(object sender, EventArgs e)
         {
@@ -460,7 +465,7 @@ namespace LorreTra
             if (this.lastErrorDate == DateTime.MinValue || (DateTime.Now - this.lastErrorDate).TotalMinutes > 60 * 6)
             {
                 this.lastErrorDate = DateTime.Now;
-                this.BeginInvoke((MethodInvoker)(() => MessageBox.Show("Ошибка подключения к серверу Касса в Онлайне: " + e.Exception.Message, "Касса в Онлайне")));
+                uiContext.Post(_ => MessageBox.Show("Ошибка подключения к серверу Касса в Онлайне: " + e.Exception.Message, "Касса в Онлайне"), null);
             }
 
         }

@@ -102,10 +102,10 @@ namespace LorreTra.Tests
         /// <summary>Clicks a menu item without waiting, since it may open a modal dialog.</summary>
         public void Click(string menuItem) => loop.BeginInvoke((Action)(() => Field<ToolStripMenuItem>(menuItem).PerformClick()));
 
-        /// <summary>Hands a server message to the program's handler, as the socket does.</summary>
+        /// <summary>Hands a server message to the program's handler on this thread, as the socket does on its own.</summary>
         public void Receive(object message) =>
-            Ui(() => typeof(KKMOnlinerMain).GetMethod("ServerConnection_MessageReceived", Private)
-                .Invoke(Form, new object[] { null, new MessageReceivedEventArgs(JsonConvert.SerializeObject(message)) }));
+            typeof(KKMOnlinerMain).GetMethod("ServerConnection_MessageReceived", Private)
+                .Invoke(Form, new object[] { null, new MessageReceivedEventArgs(JsonConvert.SerializeObject(message)) });
 
         /// <summary>The connection key the program sends for a serial number.</summary>
         public string Key(string serial) =>

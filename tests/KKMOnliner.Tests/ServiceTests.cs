@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using Atol.Drivers10.Fptr;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -41,6 +42,8 @@ namespace LorreTra.Tests
                 ProgramHost.Until(() => app.Text("KKMIsConnectedToKIO") == "Нет", "the refusal was not shown");
                 Assert.True(app.Balloon("Касса ККТ-заглушка не подключена к \"Касса в Онлайне\""));
 
+                // As while Mono makes the form's handle anew: the form has none when the message comes.
+                app.Ui(() => typeof(Control).GetMethod("DestroyHandle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app.Form, null));
                 app.Receive(new { Action = "loginResult", Data = new { Key = key, LoggedIn = true, LicExpiresAt = new DateTime(2027, 3, 1) } });
                 Assert.Equal("Да", app.Text("KKMIsConnectedToKIO"));
                 Assert.True(app.Balloon("Касса ККТ-заглушка подключена к \"Касса в Онлайне\"\r\nЛицензия до: 01.03.2027"));
