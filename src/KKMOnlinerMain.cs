@@ -478,7 +478,7 @@ namespace LorreTra
         {
             foreach (KKMItem item in KKMList)
             {
-                ServerConnection.Send(JsonConvert.SerializeObject(
+                ((WebSocket)sender).Send(JsonConvert.SerializeObject(
                     new ServerConnectionOutMessage("login", item)
                 ).ToString());
             }
