@@ -188,12 +188,15 @@ namespace LorreTra
                     if (KKMListBox.Items.Count > 0)
                     {
                         // Reconnect check every 10 seconds and relogin every minute. Both start
-                        // only when at least one device answered.
+                        // only when at least one device answered, and replace the pair that an
+                        // earlier refresh started.
+                        ServerConnectionReconnectTimer?.Dispose();
                         ServerConnectionReconnectTimer = new System.Windows.Forms.Timer();
                         ServerConnectionReconnectTimer.Interval = 10000;
                         ServerConnectionReconnectTimer.Tick += new EventHandler(ServerConnectionReconnectTimer_Tick);
                         ServerConnectionReconnectTimer.Start();
 
+                        KKMReloginTimer?.Dispose();
                         KKMReloginTimer = new System.Windows.Forms.Timer();
                         KKMReloginTimer.Interval = 60000;
                         KKMReloginTimer.Tick += new EventHandler(KKMReloginTimer_Tick);
@@ -256,6 +259,15 @@ namespace LorreTra
 
         private void connectToServer()
         {
+            // A socket from an earlier connect is let go first, so that commands come in on one socket only.
+            if (ServerConnection != null)
+            {
+                ServerConnection.Opened -= ServerConnection_Opened;
+                ServerConnection.Error -= ServerConnection_Error;
+                ServerConnection.MessageReceived -= ServerConnection_MessageReceived;
+                ServerConnection.Close();
+            }
+
             // The server certificate must be trusted and must match the host name.
             ServerConnection = new WebSocket4Net.WebSocket(Settings.Default.ServerUrl);
             ServerConnection.Security.AllowNameMismatchCertificate = false;

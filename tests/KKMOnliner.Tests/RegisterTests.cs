@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using LorreTra.Properties;
+using WebSocket4Net;
 using Xunit;
 
 namespace LorreTra.Tests
@@ -102,10 +103,17 @@ namespace LorreTra.Tests
         {
             using (ProgramHost app = new ProgramHost("REF1"))
             {
+                app.Connect("KKT-REF1");
+                Timer relogin = app.Ui(() => app.Field<Timer>("KKMReloginTimer"));
+                WebSocket socket = app.Field<WebSocket>("ServerConnection");
                 ProgramHost.Save("REF1", "REF2");
                 app.Click("toolStripMenuItem4");
                 ProgramHost.Until(() => app.Listed.Length == 2, "the list was not refreshed");
                 Assert.Equal("ККТ-заглушка, №KKT-REF2 (Касса REF2)", app.Listed[1]);
+
+                // The refresh replaces the relogin timer and the socket; the old ones would log in and take commands twice.
+                Assert.False(app.Ui(() => relogin.Enabled));
+                ProgramHost.Until(() => socket.State == WebSocketState.Closed, "the old socket was not closed");
             }
         }
 
