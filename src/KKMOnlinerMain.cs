@@ -183,7 +183,8 @@ namespace LorreTra
                 // connectedToKKM false.
                 if (KKMSettingsList.Count > 0)
                 {
-                    loadKKMList();
+                    lock (KKMList)
+                        loadKKMList();
 
                     if (KKMListBox.Items.Count > 0)
                     {
@@ -361,7 +362,7 @@ namespace LorreTra
                     {
                         ServerConnectionReceiptResult receipt = JsonConvert.DeserializeObject<ServerConnectionReceiptResult>(inMessage.Data.ToString());
 
-                        PrintReceiptResult Result = printReceipt(receipt);
+                        PrintReceiptResult Result = printLocked(() => printReceipt(receipt));
 
                         // The first print is followed by at most 5 retries, 5 seconds apart, and
                         // only while the error code is 1 or 2. Any other code sets attempt to 99,
@@ -371,7 +372,7 @@ namespace LorreTra
                         while (!Result.Success && attempt < 5)
                         {
                             Thread.Sleep(5000);
-                            Result = printReceipt(receipt);
+                            Result = printLocked(() => printReceipt(receipt));
 
                             if (Result.KKMErrorCode == 1 || Result.KKMErrorCode == 2)
                                 attempt++;
@@ -400,7 +401,7 @@ namespace LorreTra
                     {
                         ServerConnectionReportResult receiptReport = JsonConvert.DeserializeObject<ServerConnectionReportResult>(inMessage.Data.ToString());
 
-                        PrintReceiptResult Result = printXReport(receiptReport.Receipt);
+                        PrintReceiptResult Result = printLocked(() => printXReport(receiptReport.Receipt));
 
                         if (Result.Success)
                             ShowBalloon(3000, "Касса в Онлайне", "X отчет успешно напечатан", ToolTipIcon.None);
@@ -421,7 +422,7 @@ namespace LorreTra
                     {
                         ServerConnectionReportResult receiptReport = JsonConvert.DeserializeObject<ServerConnectionReportResult>(inMessage.Data.ToString());
 
-                        PrintReceiptResult Result = printZReport(receiptReport.Receipt);
+                        PrintReceiptResult Result = printLocked(() => printZReport(receiptReport.Receipt));
 
                         if (Result.Success)
                             ShowBalloon(3000, "Касса в Онлайне", "Z отчет успешно напечатан", ToolTipIcon.None);
@@ -442,7 +443,7 @@ namespace LorreTra
                     {
                         ServerConnectionReportResult receiptReport = JsonConvert.DeserializeObject<ServerConnectionReportResult>(inMessage.Data.ToString());
 
-                        PrintReceiptResult Result = printKKMStatusReport(receiptReport.Receipt);
+                        PrintReceiptResult Result = printLocked(() => printKKMStatusReport(receiptReport.Receipt));
 
                         if (Result.Success)
                             ShowBalloon(3000, "Касса в Онлайне", "Отчет о состоянии касссы успешно напечатан", ToolTipIcon.None);
@@ -457,6 +458,16 @@ namespace LorreTra
                     }, null);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Runs one print with the registers to itself: a register's driver takes no calls from two threads
+        /// at once, and a refresh closes the drivers and lists them anew.
+        /// </summary>
+        private PrintReceiptResult printLocked(Func<PrintReceiptResult> print)
+        {
+            lock (KKMList)
+                return print();
         }
 
         /// <summary>
@@ -1008,7 +1019,8 @@ namespace LorreTra
         {
             // The combo box position is taken as the settings index, and the two line up only
             // while no device was skipped in loadKKMList.
-            setKKMInfo(KKMListBox.SelectedIndex, false);
+            lock (KKMList)
+                setKKMInfo(KKMListBox.SelectedIndex, false);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Atol.Drivers10.Fptr;
 using Newtonsoft.Json.Linq;
@@ -75,6 +76,15 @@ namespace LorreTra.Tests
                     "ИТОГ 74.99", "НАЛИЧНЫМИ 50.00", "ЭЛЕКТРОННЫМИ 24.99", "СДАЧА 0.00"
                 }, ProgramHost.Printed("KKT-REC2"));
                 Assert.Empty(ProgramHost.Printed("KKT-REC1"));
+
+                // An X report asked for while a long receipt prints waits for it, and doesn't cancel it through the same driver.
+                object register = ((IDictionary)typeof(Fptr).GetField("Registers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["REC2"];
+                app.Receive(Receipt(102, key, 3000, 0, Enumerable.Range(0, 3000).Select(i => Item("T" + i, 1, 1, "NO")).ToArray()));
+                Assert.True(SpinWait.SpinUntil(() => (uint)register.GetType().GetField("ReceiptType").GetValue(register) != 0, 20000), "the receipt was not opened");
+                app.Receive(Report("x-report", 103, key));
+                Assert.True((bool)Service.Status(102)["Success"]);
+                Assert.True((bool)Service.Status(103)["Success"]);
+                Assert.DoesNotContain("ЧЕК АННУЛИРОВАН", ProgramHost.Printed("KKT-REC2"));
             }
         }
 
