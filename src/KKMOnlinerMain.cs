@@ -686,8 +686,11 @@ namespace LorreTra
                 sessionOpened = true;
                 // printZReport repeats the device check, the document cancel and the cashier login
                 // on its own. The login below therefore has to come after it, so that this
-                // receipt's cashier is the one logged in.
-                printZReport(receipt.Receipt);
+                // receipt's cashier is the one logged in. A failed Z report ends the receipt with
+                // its own result, which reports no shift closed.
+                PrintReceiptResult zReport = printZReport(receipt.Receipt);
+                if (!zReport.Success)
+                    return zReport;
             }
 
             KKMInfo.KKM.setParam(1021, (receipt.Receipt.cashier == "" ? "Кассир" : receipt.Receipt.cashier));
