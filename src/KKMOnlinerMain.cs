@@ -1020,10 +1020,10 @@ namespace LorreTra
 
         private void KKMList_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // The combo box position is taken as the settings index, and the two line up only
-            // while no device was skipped in loadKKMList.
+            // The combo box lists the devices in KKMList's order, and each keeps its settings index,
+            // which differs from its position once loadKKMList skipped a device.
             lock (KKMList)
-                setKKMInfo(KKMListBox.SelectedIndex, false);
+                setKKMInfo(KKMList[KKMListBox.SelectedIndex].Index, false);
         }
 
         /// <summary>

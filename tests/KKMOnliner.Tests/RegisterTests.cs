@@ -78,7 +78,8 @@ namespace LorreTra.Tests
         [Fact]
         public void ConnectedRegistersWindowShowsTheRegisterPickedInTheList()
         {
-            using (ProgramHost app = new ProgramHost("WIN1", "WIN2"))
+            // The register on the empty port doesn't answer, so the list holds the other two.
+            using (ProgramHost app = new ProgramHost("WIN1", "", "WIN2"))
             {
                 // Hidden from the taskbar as once minimized, which shows only under a window manager. Under Mono each
                 // change of ShowInTaskbar makes the handle anew and raises Load again; its work is done once a start.
