@@ -109,8 +109,8 @@ namespace LorreTra
         }
 
         /// <summary>
-        /// Only a manual check reports "latest version", and the flag is cleared after that
-        /// balloon.
+        /// Only a manual check reports "latest version", and the flag is cleared after any answer,
+        /// so that a later scheduled check stays silent.
         /// </summary>
         private void AutoUpdater_CheckForUpdateEvent(UpdateInfoEventArgs args)
         {
@@ -137,12 +137,12 @@ namespace LorreTra
                 {
                     if (manualCheckUpdate)
                     {
-                        manualCheckUpdate = false;
                         notifyIcon.ShowBalloonTip(3000, "Касса в Онлайне", "Установлена последняя версия Касса в Онлайне.\r\nНомер версии: " + AppVersion, ToolTipIcon.Info);
                     }
                         
                 }
             }
+            manualCheckUpdate = false;
         }
 
         public void connectToKKM(bool showBalloons = true)
