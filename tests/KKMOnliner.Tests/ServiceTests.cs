@@ -32,6 +32,10 @@ namespace LorreTra.Tests
             agent_type = agent, suplier_name = "ООО Поставщик", suplier_phone = "+79990000000", suplier_inn = "7700000000"
         };
 
+        /// <summary>The register stand-in's state for a port.</summary>
+        static object Register(string port) =>
+            ((IDictionary)typeof(Fptr).GetField("Registers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))[port];
+
         static object Report(string action, int id, string key) => new { Action = action, Data = new { Receipt = new { id, cashier = "", connection_key = key } } };
 
         [Fact]
@@ -78,7 +82,7 @@ namespace LorreTra.Tests
                 Assert.Empty(ProgramHost.Printed("KKT-REC1"));
 
                 // An X report asked for while a long receipt prints waits for it, and doesn't cancel it through the same driver.
-                object register = ((IDictionary)typeof(Fptr).GetField("Registers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["REC2"];
+                object register = Register("REC2");
                 app.Receive(Receipt(102, key, 3000, 0, Enumerable.Range(0, 3000).Select(i => Item("T" + i, 1, 1, "NO")).ToArray()));
                 Assert.True(SpinWait.SpinUntil(() => (uint)register.GetType().GetField("ReceiptType").GetValue(register) != 0, 20000), "the receipt was not opened");
                 app.Receive(Report("x-report", 103, key));
@@ -100,7 +104,7 @@ namespace LorreTra.Tests
                 Assert.Equal("KKM.closeReceipt()", (string)shortPaid["ErrorAction"]);
 
                 // The shift opened by the first receipt is made older than 24 hours.
-                object register = ((IDictionary)typeof(Fptr).GetField("Registers", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))["SES1"];
+                object register = Register("SES1");
                 register.GetType().GetField("ShiftOpened").SetValue(register, (DateTime?)DateTime.Now.AddHours(-25));
 
                 Service.Send(Receipt(202, key, 100, 0, Item("Хлеб", 100, 1, "VAT20")));
