@@ -743,33 +743,33 @@ namespace LorreTra
             {
                 // Each agent type is a separate bit, from 1 to 64. An unknown or empty AgentType
                 // leaves -1 and skips the agent block.
-                int agetntType = -1;
+                int agentType = -1;
                 switch (item.AgentType)
                 {
                     case "BANK_PAYING_AGENT":
-                        agetntType = 1;
+                        agentType = 1;
                         break;
                     case "BANK_PAYING_SUBAGENT":
-                        agetntType = 2;
+                        agentType = 2;
                         break;
                     case "PAYING_AGENT":
-                        agetntType = 4;
+                        agentType = 4;
                         break;
                     case "PAYING_SUBAGENT":
-                        agetntType = 8;
+                        agentType = 8;
                         break;
                     case "ATTORNEY":
-                        agetntType = 16;
+                        agentType = 16;
                         break;
                     case "COMMISSION_AGENT":
-                        agetntType = 32;
+                        agentType = 32;
                         break;
                     case "ANOTHER":
-                        agetntType = 64;
+                        agentType = 64;
                         break;
                 }
 
-                if (agetntType != -1)
+                if (agentType != -1)
                 {
                     // Настройка информации об агенте
                     KKMInfo.KKM.setParam(1171, item.SuplierPhone);
@@ -781,7 +781,7 @@ namespace LorreTra
 
 
                     // Установка информации об агенте
-                    KKMInfo.KKM.setParam(1222, (double)agetntType);
+                    KKMInfo.KKM.setParam(1222, (double)agentType);
                     KKMInfo.KKM.setParam(1224, Attributes);
                     KKMInfo.KKM.setParam(1226, item.SuplierInn);
                 }
