@@ -309,7 +309,7 @@ namespace LorreTra
                     {
                         ServerConnection.Send(JsonConvert.SerializeObject(
                             new ServerConnectionOutMessage("login", item)
-                        ).ToString());
+                        ));
                     }
                 }
             }
@@ -383,7 +383,7 @@ namespace LorreTra
                         if (Result.Success)
                             ShowBalloon(3000, "Касса в Онлайне", "Чек успешно напечатан", ToolTipIcon.None);
                         else
-                            ShowBalloon(3000, "Касса в Онлайне", "При печати чека возникли проблемы: " + Result.ErrorAction + ", " + Result.KKMErrorMessage + "", ToolTipIcon.Warning);
+                            ShowBalloon(3000, "Касса в Онлайне", "При печати чека возникли проблемы: " + Result.ErrorAction + ", " + Result.KKMErrorMessage, ToolTipIcon.Warning);
 
                         // The request Id is copied back so the server can match this printStatus
                         // to the request it sent.
@@ -391,7 +391,7 @@ namespace LorreTra
 
                         ServerConnection.Send(JsonConvert.SerializeObject(
                             new ServerConnectionOutMessage("printStatus", Result)
-                        ).ToString());
+                        ));
 
                     }, null);
                     break;
@@ -412,7 +412,7 @@ namespace LorreTra
 
                         ServerConnection.Send(JsonConvert.SerializeObject(
                             new ServerConnectionOutMessage("printStatus", Result)
-                        ).ToString());
+                        ));
 
                     }, null);
                     break;
@@ -433,7 +433,7 @@ namespace LorreTra
 
                         ServerConnection.Send(JsonConvert.SerializeObject(
                             new ServerConnectionOutMessage("printStatus", Result)
-                        ).ToString());
+                        ));
 
                     }, null);
                     break;
@@ -454,7 +454,7 @@ namespace LorreTra
 
                         ServerConnection.Send(JsonConvert.SerializeObject(
                             new ServerConnectionOutMessage("printStatus", Result)
-                        ).ToString());
+                        ));
                     }, null);
                     break;
             }
@@ -503,7 +503,7 @@ namespace LorreTra
             {
                 ((WebSocket)sender).Send(JsonConvert.SerializeObject(
                     new ServerConnectionOutMessage("login", item)
-                ).ToString());
+                ));
             }
         }
 
@@ -1033,7 +1033,6 @@ namespace LorreTra
         private static string SHA1Hash(string input) =>
             string.Join("", new System.Security.Cryptography.SHA1Managed()
                 .ComputeHash(Encoding.UTF8.GetBytes(input))
-                .ToArray()
                 .Select(b => b.ToString("x2")));
 
         private void KKMOnlinerMain_FormClosing(object sender, FormClosingEventArgs e)
@@ -1139,7 +1138,7 @@ namespace LorreTra
                 // Rewinds the stream so the serialized bytes can be read back from the start.
                 memoryStream.Position = 0;
 
-                byte[] buffer = new byte[(int)memoryStream.Length];
+                byte[] buffer = new byte[memoryStream.Length];
 
                 memoryStream.Read(buffer, 0, buffer.Length);
 
