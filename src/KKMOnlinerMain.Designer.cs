@@ -227,7 +227,7 @@ namespace LorreTra
             this.KKMListBox.Name = "KKMListBox";
             this.KKMListBox.Size = new System.Drawing.Size(300, 21);
             this.KKMListBox.TabIndex = 14;
-            this.KKMListBox.SelectedIndexChanged += new System.EventHandler(this.KKMList_SelectedIndexChanged);
+            this.KKMListBox.SelectedIndexChanged += new System.EventHandler(this.KKMListBox_SelectedIndexChanged);
             // 
             // label4
             // 

@@ -1018,7 +1018,7 @@ namespace LorreTra
             }
         }
 
-        private void KKMList_SelectedIndexChanged(object sender, EventArgs e)
+        private void KKMListBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The combo box lists the devices in KKMList's order, and each keeps its settings index,
             // which differs from its position once loadKKMList skipped a device.
@@ -1200,8 +1200,8 @@ namespace LorreTra
 
         private void toolStripMenuItem5_Click(object sender, EventArgs e)
         {
-            KKMListForm KKMList = new KKMListForm(this);
-            KKMList.ShowDialog();
+            KKMListForm kkmListForm = new KKMListForm(this);
+            kkmListForm.ShowDialog();
         }
     }
 
