@@ -151,8 +151,7 @@ namespace LorreTra
             {
                 // A driver that cannot be created shows "???" as its version, and the refresh
                 // still continues.
-                Atol.Drivers10.Fptr.IFptr tKKM = new Atol.Drivers10.Fptr.Fptr();
-                toolStripTextBox1.Text = "Модуль v" + AppVersion + " / Драйвер v" + tKKM.version();
+                toolStripTextBox1.Text = "Модуль v" + AppVersion + " / Драйвер v" + new Fptr().version();
             }
             catch (Exception)
             {
